@@ -12,6 +12,7 @@ namespace VehiclePersistence
         public enum Idioma
         {
             Portugues,
+            PortuguesBrasil = Portugues,
             Ingles
         }
 
