@@ -602,7 +602,7 @@ namespace VehiclePersistence
                     }
                     rastreado.VeiculoVivo.IsPersistent = true;
                     if (_config.MostrarBlips) CriarBlip(placa, rastreado);
-                    Notificacao.PostarTicker(Localizacao.T("veiculo_removido", placa), false);
+                    Notificacao.PostarTicker(Localizacao.T("veiculo_spawnado", placa), false);
                 }
             }
             catch (Exception ex)
