@@ -577,7 +577,7 @@ namespace VehiclePersistence
                 
                 if (rastreado.EstaSpawnado)
                 {
-                    float distancia = _cacheDistancias.TryGetValue(placa, out float dist) ? dist : float.MaxValue;
+                    float distancia = _cacheDistancias.TryGetValue(placa, out float dist) ? dist : 0f;
                     if (distancia > _config.DistanciaStreaming)
                     {
                         DespawnarVeiculo(placa, rastreado);
@@ -943,7 +943,7 @@ namespace VehiclePersistence
         {
             if (_ultimaPlacaSalva == null || !_rastreados.ContainsKey(_ultimaPlacaSalva))
             {
-                Notificacao.PostarTicker("Nenhum veículo salvo ainda.", false);
+                Notificacao.PostarTicker(Localizacao.T("nenhum_salvo_ainda"), false);
                 return;
             }
             ConvocarEspecifico(_ultimaPlacaSalva);
@@ -977,7 +977,7 @@ namespace VehiclePersistence
                     {
                         rastreado.VeiculoVivo = veiculo;
                         AtualizarBlip(rastreado);
-                        Notificacao.PostarTicker("Veículo " + placa + " convocado!", false);
+                        Notificacao.PostarTicker(Localizacao.T("veiculo_convocado", placa), false);
                     }
                 }
                 _ultimaPlacaSalva = placa;
@@ -1225,7 +1225,6 @@ namespace VehiclePersistence
             string novaChave = ObterChavePersonagem();
             if (novaChave == _chavePersonagemAtual) return;
             string chaveAntiga = _chavePersonagemAtual;
-            _chavePersonagemAtual = novaChave;
             if (chaveAntiga != null && _rastreadosPorPersonagem.TryGetValue(chaveAntiga, out Dictionary<string, VeiculoRastreado> dictAntigo))
             {
                 SalvarAutomaticamentePersonagem(chaveAntiga, dictAntigo);
@@ -1239,6 +1238,7 @@ namespace VehiclePersistence
                     }
                 }
             }
+            _chavePersonagemAtual = novaChave;
             if (!_rastreadosPorPersonagem.ContainsKey(novaChave))
             {
                 CarregarPersonagemDoDisco(novaChave);

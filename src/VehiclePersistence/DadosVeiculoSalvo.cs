@@ -153,7 +153,7 @@ namespace VehiclePersistence
                 EstacaoRadio = ObterEstacaoRadioAtual();
                 AnguloDirecao = veiculo.SteeringAngle;
                 StatusTrava = veiculo.LockStatus;
-                HashPersonagemDono = Game.Player.Character.Model.Hash;
+                if (HashPersonagemDono == 0) HashPersonagemDono = Game.Player.Character.Model.Hash;
             }
             catch (Exception ex)
             {
