@@ -976,6 +976,7 @@ namespace VehiclePersistence
                     if (veiculo != null)
                     {
                         rastreado.VeiculoVivo = veiculo;
+                        _cacheDistancias.Remove(placa);
                         AtualizarBlip(rastreado);
                         Notificacao.PostarTicker(Localizacao.T("veiculo_convocado", placa), false);
                     }
