@@ -259,12 +259,12 @@ namespace GTA
         public Model(string name) : this(HashOf(name)) { }
 
         public int Hash { get; }
-        public bool IsInCdImage => Known.ContainsKey(Hash);
+        internal bool IsInCdImage => Known.ContainsKey(Hash);
         public bool IsLoaded => Loaded.Contains(Hash);
         public bool IsHelicopter => IsKind(Kind.Helicopter);
         public bool IsPlane => false;
-        public bool IsBicycle => IsKind(Kind.Bicycle);
-        public bool IsVehicle => IsKind(Kind.Car) || IsKind(Kind.Bicycle) || IsKind(Kind.Helicopter);
+        internal bool IsBicycle => IsKind(Kind.Bicycle);
+        internal bool IsVehicle => IsKind(Kind.Car) || IsKind(Kind.Bicycle) || IsKind(Kind.Helicopter);
 
         public bool Request(int timeout)
         {

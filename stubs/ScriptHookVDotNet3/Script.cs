@@ -37,7 +37,7 @@ namespace GTA
 
     public static class Game
     {
-        public const int FrameMs = 16;
+        private const int FrameMs = 16;
         internal static readonly HashSet<Control> ControlsThisFrame = new HashSet<Control>();
 
         public static Player Player { get; private set; } = new Player();

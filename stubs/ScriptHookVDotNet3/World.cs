@@ -84,5 +84,5 @@ namespace GTA
     public enum WeaponHash : uint { Unarmed }
     public enum AnimationFlags { None }
     public enum IntersectFlags { Everything = 511 }
-    public enum Control { FrontendDown, FrontendUp, FrontendLeft, FrontendRight, FrontendAccept, FrontendCancel, FrontendX, FrontendY, FrontendLb, FrontendRb }
+    public enum Control { FrontendDown, FrontendUp, FrontendRight, FrontendAccept, FrontendCancel, FrontendX, FrontendRb }
 }

@@ -1,4 +1,5 @@
 using System.IO;
+using System.Windows.Forms;
 using Xunit;
 
 namespace PersistenceV4.Tests
@@ -17,13 +18,29 @@ namespace PersistenceV4.Tests
         }
 
         [Fact]
-        public void ComLanguageEnAvisaEmIngles()
+        public void IniComIdiomaTeclaEDistanciaEObedecido()
         {
-            Iniciar("[Idioma]\nLanguage = en\n");
+            Iniciar("Language = en\nLockKey = J\nUnlockDistance = 2\n");
+            Criar("CFG1");
+            Tecla(Keys.L);
+            string antes = Saida;
 
-            Assert.Contains("[ticker] Persistence V4 loaded!", Saida);
-            Assert.Contains("[ticker] L or D-Pad Right (controller) = Lock/Unlock", Saida);
-            Assert.Contains("[ticker] RB + X (controller) = Menu", Saida);
+            Tecla(Keys.J);
+
+            Assert.Contains("[ticker] Persistence V4 loaded!", antes);
+            Assert.Contains("[ticker] L or D-Pad Right (controller) = Lock/Unlock", antes);
+            Assert.Contains("[ticker] RB + X (controller) = Menu", antes);
+            Assert.DoesNotContain("CFG1", antes);
+            Assert.Contains("[ticker] No saved vehicle nearby (max 2m). Get in a vehicle to save it.", Saida);
+        }
+
+        [Fact]
+        public void TeclaDesconhecidaNoIniAvisaERegravaOPadrao()
+        {
+            Iniciar("LockKey = Nenhuma\nMaxVehicles = 3\n");
+
+            Assert.Contains("[ticker!] [Config] Erro:", Saida);
+            Assert.Contains("MaxVehicles = 150", File.ReadAllText(Ini));
         }
     }
 }
