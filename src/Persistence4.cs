@@ -165,6 +165,10 @@ namespace VehiclePersistence
             {
                 if (!_suprimirFechamento) DefinirMenuAtivo(EstadoMenu.Principal);
             };
+            _menu.Closed += (s, e) =>
+            {
+                if (!_suprimirFechamento) DefinirMenuAtivo(EstadoMenu.Nenhum);
+            };
 
             _itemRecarregar = new NativeItem(Localizacao.T("item_recarregar_titulo"), Localizacao.T("item_recarregar_desc"));
             _itemRecarregar.Activated += (s, e) => RecarregarPersonagemAtualDoDisco();
@@ -278,7 +282,7 @@ namespace VehiclePersistence
         {
             var chave = _chavePersonagemAtual ?? "Padrao";
             var nome = NomePersonagemAmigavel(chave);
-            var total = _rastreados.Count;
+            var total = _rastreadosPorPersonagem.TryGetValue(chave, out var d0) ? d0.Count : 0;
             var mike = _rastreadosPorPersonagem.TryGetValue("Michael", out var d1) ? d1.Count : 0;
             var franklin = _rastreadosPorPersonagem.TryGetValue("Franklin", out var d2) ? d2.Count : 0;
             var trevor = _rastreadosPorPersonagem.TryGetValue("Trevor", out var d3) ? d3.Count : 0;

@@ -50,10 +50,10 @@ namespace PersistenceV4.Tests
         }
 
         /// <summary>O jogo fecha (o script salva tudo) e abre de novo com um mundo vazio.</summary>
-        protected void Reiniciar()
+        protected void Reiniciar(string personagem = "player_one")
         {
             Game.Reset();
-            Iniciar();
+            Iniciar(null, personagem);
         }
 
         protected static void Quadros(int n = 1)

@@ -21,12 +21,15 @@ namespace PersistenceV4.Tests
 
             Tecla(Keys.Control | Keys.L);
             Assert.Equal(1, Desenhos);
+            Controle(GTA.Control.FrontendCancel);
+            Tecla(Keys.Control | Keys.L);
+            Assert.Equal(2, Desenhos);
             Tecla(Keys.Control | Keys.L);
             Controle(GTA.Control.FrontendDown);
-            Assert.Equal(1, Desenhos);
+            Assert.Equal(2, Desenhos);
             Controle(GTA.Control.FrontendRb, GTA.Control.FrontendX);
             Quadros();
-            Assert.Equal(2, Desenhos);
+            Assert.Equal(3, Desenhos);
 
             Escolher("Saved Vehicles");
             Assert.Contains("LIST1 - [SAVED] - Summon", Saida);

@@ -37,6 +37,15 @@ namespace PersistenceV4.Tests
             NoMundo("MIKE1").Delete();
             Tecla(Keys.L);
             Assert.Contains("[ticker] Vehicle FRANK1 UNLOCKED!", Saida);
+
+            Reiniciar("a_m_y_skater_01");
+            var semNome = Criar("PAD01");
+            Pintar(semNome, 7, 8);
+            Salvar(semNome);
+            Reiniciar("a_m_y_skater_01");
+            Assert.Contains("[ticker] 1 vehicle(s) from Padrao loaded from disk.", Saida);
+            Esperar();
+            Assert.Equal(new[] { 7, 8 }, Cores(NoMundo("PAD01")));
         }
     }
 }
