@@ -92,5 +92,6 @@ static class Program
     }
 
     static Vehicle Find(string plate) =>
-        World.GetAllVehicles().FirstOrDefault(v => v.Mods.LicensePlate == plate) ?? throw new ArgumentException("no vehicle " + plate);
+        World.GetAllVehicles().Where(v => v.Mods.LicensePlate == plate).OrderBy(v => (v.Position - Game.Player.Character.Position).Length())
+            .FirstOrDefault() ?? throw new ArgumentException("no vehicle " + plate);
 }
