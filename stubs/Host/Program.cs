@@ -92,6 +92,6 @@ static class Program
     }
 
     static Vehicle Find(string plate) =>
-        World.GetAllVehicles().Where(v => v.Mods.LicensePlate == plate).OrderBy(v => (v.Position - Game.Player.Character.Position).Length())
-            .FirstOrDefault() ?? throw new ArgumentException("no vehicle " + plate);
+        World.Closest(World.GetAllVehicles().Where(v => v.Mods.LicensePlate == plate), Game.Player.Character.Position, float.MaxValue)
+            ?? throw new ArgumentException("no vehicle " + plate);
 }

@@ -24,7 +24,8 @@ namespace GTA
 
         public static Ped GetClosestPed(Vector3 position, float radius) => Closest(Entities.OfType<Ped>(), position, radius);
 
-        private static T Closest<T>(IEnumerable<T> entities, Vector3 position, float radius) where T : Entity
+        /// <summary>Host side too: the entity nearest the position, within radius.</summary>
+        public static T Closest<T>(IEnumerable<T> entities, Vector3 position, float radius) where T : Entity
         {
             return entities.Select(e => (e, d: (e.Position - position).Length()))
                 .Where(x => x.d <= radius).OrderBy(x => x.d).Select(x => x.e).FirstOrDefault();
