@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using GTA;
 using GTA.Math;
@@ -69,15 +70,15 @@ namespace VehiclePersistence
 
                     switch (chave)
                     {
-                        case "LockKey": TeclaTravar = (Keys)Enum.Parse(typeof(Keys), valor, true); break;
-                        case "SummonKey": TeclaConvocar = (Keys)Enum.Parse(typeof(Keys), valor, true); break;
-                        case "MenuKey": TeclaMenu = (Keys)Enum.Parse(typeof(Keys), valor, true); break;
+                        case "LockKey": TentarParseTecla(valor, ref TeclaTravar); break;
+                        case "SummonKey": TentarParseTecla(valor, ref TeclaConvocar); break;
+                        case "MenuKey": TentarParseTecla(valor, ref TeclaMenu); break;
                         case "ControllerLockButton": TentarParseControle(valor, ref BotaoControleTravar); break;
                         case "ControllerMenuModifier": TentarParseControle(valor, ref BotaoControleModificadorMenu); break;
                         case "ControllerMenuAction": TentarParseControle(valor, ref BotaoControleAcaoMenu); break;
                         case "MaxVehicles": int.TryParse(valor, out MaxVeiculos); break;
-                        case "UnlockDistance": float.TryParse(valor, out DistanciaDestravar); break;
-                        case "StreamDistance": float.TryParse(valor, out DistanciaStreaming); break;
+                        case "UnlockDistance": float.TryParse(valor, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out DistanciaDestravar); break;
+                        case "StreamDistance": float.TryParse(valor, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out DistanciaStreaming); break;
                         case "AutosaveIntervalSeconds": int.TryParse(valor, out IntervaloSegundosSalvamentoAuto); break;
                         case "ShowBlips": bool.TryParse(valor, out MostrarBlips); break;
                         case "UsePlayerColor": bool.TryParse(valor, out UsarCorPersonagem); break;
@@ -109,7 +110,7 @@ namespace VehiclePersistence
                 string dir = Path.GetDirectoryName(CaminhoConfig);
                 if (!Directory.Exists(dir)) Directory.CreateDirectory(dir);
 
-                string conteudo = string.Format(
+                string conteudo = string.Format(CultureInfo.InvariantCulture,
 @"; ==============================================
 ; Configuração PersistenceV4 GTA V
 ; ==============================================
@@ -170,6 +171,11 @@ LogLevel = {20}
         private void TentarParseControle(string valor, ref GTA.Control campo)
         {
             if (Enum.TryParse<GTA.Control>(valor, true, out var controle)) campo = controle;
+        }
+
+        private void TentarParseTecla(string valor, ref Keys campo)
+        {
+            if (Enum.TryParse<Keys>(valor, true, out var tecla)) campo = tecla;
         }
 
         private void SalvarPadrao()

@@ -1,4 +1,6 @@
+using System.Globalization;
 using System.IO;
+using System.Threading;
 using System.Windows.Forms;
 using Xunit;
 
@@ -35,12 +37,35 @@ namespace PersistenceV4.Tests
         }
 
         [Fact]
-        public void TeclaDesconhecidaNoIniAvisaERegravaOPadrao()
+        public void TeclaDesconhecidaNoIniFicaComAPadraoSemApagarOIni()
         {
             Iniciar("LockKey = Nenhuma\nMaxVehicles = 3\n");
+            Salvar(Criar("INI1"));
 
-            Assert.Contains("[ticker!] [Config] Erro:", Saida);
-            Assert.Contains("MaxVehicles = 150", File.ReadAllText(Ini));
+            Assert.DoesNotContain("[Config] Erro", Saida);
+            Assert.Contains("[ticker] Veículo INI1 SALVO e TRAVADO!", Saida);
+            Assert.Contains("MaxVehicles = 3", File.ReadAllText(Ini));
+        }
+
+        [Fact]
+        public void DistanciaComPontoValeEmLocalComVirgula()
+        {
+            var cultura = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("pt-BR");
+            try
+            {
+                Iniciar("Language = en\nUnlockDistance = 2.5\n");
+                Tecla(Keys.L);
+                Tecla(Keys.Control | Keys.L);
+                Escolher("Language");
+
+                Assert.Contains("(max 2,5m)", Saida);
+                Assert.Contains("UnlockDistance = 2.5", File.ReadAllText(Ini));
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = cultura;
+            }
         }
     }
 }
