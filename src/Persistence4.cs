@@ -548,7 +548,7 @@ namespace VehiclePersistence
             
             foreach (var veiculo in _rastreados)
             {
-                float distanciaSquared = CalcularDistanciaQuadrada(posJogador, veiculo.Value.Dados.Posicao);
+                float distanciaSquared = CalcularDistanciaQuadrada(posJogador, veiculo.Value.EstaSpawnado ? veiculo.Value.VeiculoVivo.Position : (Vector3)veiculo.Value.Dados.Posicao);
                 float distancia = (float)Math.Sqrt(distanciaSquared); // Custo único
                 _cacheDistancias[veiculo.Key] = distancia;
                 
@@ -594,8 +594,6 @@ namespace VehiclePersistence
         {
             try
             {
-                var posicaoSpawn = EncontrarPosicaoSpawn(null, 6f);
-                rastreado.Dados.Posicao = posicaoSpawn;
                 var veiculo = rastreado.Dados.Spawnar();
                 if (veiculo != null && veiculo.Exists())
                 {

@@ -1,6 +1,8 @@
 using System.IO;
 using System.Threading;
+using System.Windows.Forms;
 using GTA;
+using GTA.Math;
 using Xunit;
 
 namespace PersistenceV4.Tests
@@ -14,16 +16,27 @@ namespace PersistenceV4.Tests
             var veiculo = SalvarNovo("STR1");
             Pintar(veiculo, 88, 89);
 
+            var estacionado = veiculo.Position;
+
             IrPara(100, 0);
             Esperar();
             Assert.Null(NoMundo("STR1"));
-            IrPara(0, 0);
+            IrPara(30, 0);
             Esperar();
 
             Assert.Contains("[ticker] Vehicle STR1 spawned!", Saida);
             Assert.DoesNotContain("removed", Saida);
+            Assert.Equal(estacionado, NoMundo("STR1").Position);
             Assert.Equal(new[] { 88, 89 }, Cores(NoMundo("STR1")));
             Assert.Equal(VehicleLockStatus.Locked, NoMundo("STR1").LockStatus);
+
+            IrPara(0, 0);
+            Tecla(Keys.L);
+            var dirigido = NoMundo("STR1");
+            Jogador.SetIntoVehicle(dirigido, VehicleSeat.Driver);
+            dirigido.Position = new Vector3(100, 0, 0);
+            Esperar();
+            Assert.True(dirigido.Exists());
         }
 
         [Fact]
