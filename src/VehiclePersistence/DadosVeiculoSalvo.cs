@@ -244,7 +244,7 @@ namespace VehiclePersistence
                     Modificacoes[mod] = estadoTire ? 1 : -1;
                     continue;
                 }
-                int valor = usarModKit ? -1 : Function.Call<int>(Hash.GET_VEHICLE_MOD, veiculo, mod);
+                int valor = usarModKit ? Function.Call<int>(Hash.GET_VEHICLE_MOD, veiculo, mod) : -1;
                 Modificacoes[mod] = valor;
             }
         }
@@ -405,6 +405,7 @@ namespace VehiclePersistence
 
                 // 7. Mods: aplica via SetVehicleMod(index,value);
                 //    rodas 23/24 levam a variacao de pneus personalizados.
+                veiculo.Mods.WheelType = (VehicleWheelType)TipoRoda; // antes das rodas: trocar o tipo as remove
                 foreach (var mod in Modificacoes)
                 {
                     if (mod.Value < -1) continue; // SetVehicleMod invalido
@@ -415,7 +416,6 @@ namespace VehiclePersistence
                     Function.Call(Hash.SET_VEHICLE_MOD, veiculo, mod.Key, mod.Value, cobertura);
                 }
 
-                veiculo.Mods.WheelType = (VehicleWheelType)TipoRoda;
                 Function.Call(Hash.SET_VEHICLE_TYRES_CAN_BURST, veiculo, !PneusBlindados);
 
                 // 8. Toggles (turbo 18, fumaca de pneu 20, xenon 22)

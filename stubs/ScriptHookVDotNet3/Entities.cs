@@ -175,7 +175,7 @@ namespace GTA
 
         private Vehicle(Model model, Vector3 position, float heading) : base(model, position, heading)
         {
-            Mods = new VehicleModCollection { LicensePlate = (Handle * 7919 % 100000000).ToString("D8") };
+            Mods = new VehicleModCollection { LicensePlate = (Handle * 7919 % 100000000).ToString("D8"), Owner = this };
         }
 
         public static Vehicle Create(Model model, Vector3 position, float heading)
@@ -198,7 +198,19 @@ namespace GTA
         public string LicensePlate { get; set; }
         public VehicleWindowTint WindowTint { get; set; }
         public int Livery { get; set; } = -1;
-        public VehicleWheelType WheelType { get; set; }
+        internal Vehicle Owner;
+        private VehicleWheelType _wheelType;
+
+        // As in the game, a new wheel type takes off the wheel mods (front 23, rear 24).
+        public VehicleWheelType WheelType
+        {
+            get => _wheelType;
+            set
+            {
+                if (value != _wheelType) foreach (int wheel in new[] { 23, 24 }) { Owner.ModIndex.Remove(wheel); Owner.ModVariation.Remove(wheel); }
+                _wheelType = value;
+            }
+        }
 
         public void InstallModKit() => HasModKit = true;
     }

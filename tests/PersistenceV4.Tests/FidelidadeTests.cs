@@ -26,7 +26,8 @@ namespace PersistenceV4.Tests
                 + $" custom {Function.Call<bool>(Hash.GET_IS_VEHICLE_PRIMARY_COLOUR_CUSTOM, v)},{Function.Call<bool>(Hash.GET_IS_VEHICLE_SECONDARY_COLOUR_CUSTOM, v)}"
                 + $" smoke {Function.Call<bool>(Hash.IS_TOGGLE_MOD_ON, v, 20)} xenon {Function.Call<bool>(Hash.IS_TOGGLE_MOD_ON, v, 22)},{Function.Call<int>(Hash.GET_VEHICLE_XENON_LIGHT_COLOR_INDEX, v)}"
                 + $" plate {v.Mods.LicensePlate},{Function.Call<int>(Hash.GET_VEHICLE_NUMBER_PLATE_TEXT_INDEX, v)}"
-                + $" tint {(int)v.Mods.WindowTint} livery {v.Mods.Livery} {v.LockStatus}";
+                + $" tint {(int)v.Mods.WindowTint} livery {v.Mods.Livery} {v.LockStatus}"
+                + $" mods {Function.Call<int>(Hash.GET_VEHICLE_MOD, v, 11)},{Function.Call<int>(Hash.GET_VEHICLE_MOD, v, 23)},{Function.Call<bool>(Hash.GET_VEHICLE_MOD_VARIATION, v, 23)} wheels {(int)v.Mods.WheelType}";
         }
 
         [Fact]
@@ -53,6 +54,9 @@ namespace PersistenceV4.Tests
             Function.Call(Hash.SET_VEHICLE_NUMBER_PLATE_TEXT_INDEX, veiculo, 2);
             veiculo.Mods.WindowTint = (VehicleWindowTint)3;
             veiculo.Mods.Livery = 1;
+            Function.Call(Hash.SET_VEHICLE_MOD, veiculo, 11, 2, false);
+            veiculo.Mods.WheelType = (VehicleWheelType)7;
+            Function.Call(Hash.SET_VEHICLE_MOD, veiculo, 23, 5, true);
             Salvar(veiculo);
             string salvo = Estado(veiculo);
 
@@ -61,6 +65,7 @@ namespace PersistenceV4.Tests
 
             var trazido = NoMundo("FIEL1");
             Assert.NotSame(veiculo, trazido);
+            Assert.Contains(" mods 2,5,True wheels 7", salvo);
             Assert.Equal(salvo, Estado(trazido));
         }
     }
