@@ -20,7 +20,8 @@ namespace VehiclePersistence
         public static Configuracao ConfigAtual;
         private string _chavePersonagemAtual;
 
-        private string CaminhoRaizSalvamento => Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "scripts", "PersistV4"); private string CaminhoAudio => Path.Combine(CaminhoRaizSalvamento, "audio");
+        private string CaminhoRaizSalvamento => Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "scripts", "PersistV4");
+        private string CaminhoAudio => Path.Combine(CaminhoRaizSalvamento, "audio");
 
         private Configuracao _config = new Configuracao();
 
@@ -28,7 +29,9 @@ namespace VehiclePersistence
         
         private Vector3 _ultimaPosicaoJogador;
         private int _ultimaAtualizacaoDistancia = 0;
-        private const int INTERVALO_ATUALIZACAO_DISTANCIA = 1200; private enum SeveridadeLog { Debug, Info, Warning, Error }private SeveridadeLog _severidadeLog = SeveridadeLog.Info;
+        private const int INTERVALO_ATUALIZACAO_DISTANCIA = 1200;
+        private enum SeveridadeLog { Debug, Info, Warning, Error }
+        private SeveridadeLog _severidadeLog = SeveridadeLog.Info;
         private void CarregarSeveridadeLog()
         {
             if (!Enum.TryParse(_config.NivelLog, true, out SeveridadeLog parsed)) parsed = SeveridadeLog.Info;
@@ -41,7 +44,8 @@ namespace VehiclePersistence
         }
         private readonly Dictionary<string, string> _ultimaPlacaSalvaPorPersonagem = new Dictionary<string, string>();
         
-        private static readonly Random _randomPlaca = new Random(); private static readonly Dictionary<int, bool> _cacheModKit = new Dictionary<int, bool>();
+        private static readonly Random _randomPlaca = new Random();
+        private static readonly Dictionary<int, bool> _cacheModKit = new Dictionary<int, bool>();
 
         private readonly Dictionary<string, float> _cacheDistancias = new Dictionary<string, float>();
         private readonly List<string> _veiculosProximos = new List<string>();
@@ -434,13 +438,12 @@ namespace VehiclePersistence
                     continue;
                 }
                 
-                var raycastTeste = World.Raycast(
+                var hit = World.Raycast(
                     new Vector3(posicaoNoChao.X, posicaoNoChao.Y, posicaoNoChao.Z + 10f),
                     new Vector3(posicaoNoChao.X, posicaoNoChao.Y, posicaoNoChao.Z - 10f),
                     (IntersectFlags)511
                 );
                 
-                var hit = raycastTeste;
                 if (!hit.DidHit || Math.Abs(hit.HitPosition.Z - posicaoNoChao.Z) > 5f)
                     continue;
                 
@@ -1071,8 +1074,8 @@ namespace VehiclePersistence
                 if (noVeiculo && !_estavaNoVeiculo) _veiculoAtual = veiculoAtual;
                 else if (!noVeiculo && _estavaNoVeiculo) _veiculoAtual = null;
                 _estavaNoVeiculo = noVeiculo;
-                bool controleBotaoLinguism = Function.Call<bool>(Hash.IS_DISABLED_CONTROL_JUST_PRESSED, 2, (int)_config.BotaoControleTravar);
-                if (controleBotaoLinguism) AlternarTravaProximo();
+                bool controleBotaoTravar = Function.Call<bool>(Hash.IS_DISABLED_CONTROL_JUST_PRESSED, 2, (int)_config.BotaoControleTravar);
+                if (controleBotaoTravar) AlternarTravaProximo();
                 bool controleMenuModificador = Function.Call<bool>(Hash.IS_DISABLED_CONTROL_PRESSED, 2, (int)_config.BotaoControleModificadorMenu);
                 bool controleMenuAcao = Function.Call<bool>(Hash.IS_DISABLED_CONTROL_JUST_PRESSED, 2, (int)_config.BotaoControleAcaoMenu);
                 if (controleMenuModificador && controleMenuAcao)
