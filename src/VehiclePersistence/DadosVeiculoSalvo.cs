@@ -176,19 +176,19 @@ namespace VehiclePersistence
                 {
                     // Pintura de mod primaria (tipo, cor, perolada)
                     var outTypePri = new OutputArgument();
-                    var outColorExtraPri = new OutputArgument();
-                    var outColorExtraSec = new OutputArgument();
-                    Function.Call(Hash.GET_VEHICLE_MOD_COLOR_1, veiculo, outTypePri, outColorExtraPri, outColorExtraSec);
+                    var outColorModPri = new OutputArgument();
+                    var outPearlModPri = new OutputArgument();
+                    Function.Call(Hash.GET_VEHICLE_MOD_COLOR_1, veiculo, outTypePri, outColorModPri, outPearlModPri);
                     TipoPinturaPrimaria = outTypePri.GetResult<int>();
-                    CorPrimaria = outColorExtraPri.GetResult<int>();
-                    CorPerolada = outColorExtraSec.GetResult<int>();
+                    CorPrimaria = outColorModPri.GetResult<int>();
+                    CorPerolada = outPearlModPri.GetResult<int>();
 
                     // Pintura de mod secundaria
                     var outTypeSec = new OutputArgument();
-                    var outColorExtraSecSec = new OutputArgument();
-                    Function.Call(Hash.GET_VEHICLE_MOD_COLOR_2, veiculo, outTypeSec, outColorExtraSecSec);
+                    var outColorModSec = new OutputArgument();
+                    Function.Call(Hash.GET_VEHICLE_MOD_COLOR_2, veiculo, outTypeSec, outColorModSec);
                     TipoPinturaSecundaria = outTypeSec.GetResult<int>();
-                    CorSecundaria = outColorExtraSecSec.GetResult<int>();
+                    CorSecundaria = outColorModSec.GetResult<int>();
                 }
 
                 // Cores personalizadas primaria
@@ -409,11 +409,11 @@ namespace VehiclePersistence
                 foreach (var mod in Modificacoes)
                 {
                     if (mod.Value < -1) continue; // SetVehicleMod invalido
-                    bool cobertura = false;
-                    if (mod.Key == 23) cobertura = PneusPersonalizadosDianteiros;
-                    else if (mod.Key == 24) cobertura = PneusPersonalizadosTraseiros;
+                    bool pneusPersonalizados = false;
+                    if (mod.Key == 23) pneusPersonalizados = PneusPersonalizadosDianteiros;
+                    else if (mod.Key == 24) pneusPersonalizados = PneusPersonalizadosTraseiros;
 
-                    Function.Call(Hash.SET_VEHICLE_MOD, veiculo, mod.Key, mod.Value, cobertura);
+                    Function.Call(Hash.SET_VEHICLE_MOD, veiculo, mod.Key, mod.Value, pneusPersonalizados);
                 }
 
                 Function.Call(Hash.SET_VEHICLE_TYRES_CAN_BURST, veiculo, !PneusBlindados);
