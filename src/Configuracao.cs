@@ -15,7 +15,7 @@ namespace VehiclePersistence
         {
             get
             {
-                return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, @"scripts", "PersistenceV4.ini");
+                return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "scripts", "PersistenceV4.ini");
             }
         }
 
@@ -218,9 +218,6 @@ HornLengthMs = 200
 LockCooldownSeconds = 3
 EnableKeyFobAnimation = True
 EnableChirpSound = True
-
-[Recursos Avançados]
-EnableAdvancedFeatures = True
 
 [Recursos Avançados]
 EnableAdvancedFeatures = True
